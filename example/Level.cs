@@ -93,10 +93,10 @@ public static class Level
         levelManager.roomSpawnPointList = new List<Transform>();
         for (int i = 0; i < rooms.Count; i++)
         {
-            levelManager.roomSpawnPointList.Add(Node("Room Spawn Point", new Vector3(12 * i, 0, 0), null).transform);
+            levelManager.roomSpawnPointList.Add(Node("Room Spawn Point", new Vector3(12 * i, 0, 10), null).transform);
         }
 
-        GameObject player = Node("Player", new Vector3(6, 0, -8), null);
+        GameObject player = Node("Player", new Vector3(6, 0, 2), null);
         var playerController = player.AddComponent<PlayerController>();
         player.AddComponent<Rigidbody>();
         player.AddComponent<Animator>();
@@ -109,7 +109,7 @@ public static class Level
         playerController.dashParticles = player.AddComponent<ParticleSystem>();
         playerController.zoomCurve = AnimationCurve.Linear(0, 0, 1, 1);
 
-        GameObject enemy = Node("Enemy", new Vector3(18, 0, -8), null);
+        GameObject enemy = Node("Enemy", new Vector3(18, 0, 2), null);
         enemy.AddComponent<NavMeshAgent>();
         var enemyAi = enemy.AddComponent<EnemyAi>();
         enemyAi.meshRef = Node("Mesh", Vector3.zero, enemy.transform).transform;

@@ -22,7 +22,7 @@ public class GameTests
         Console.SetOut(log);
         Time.timeScale = 1;
         Input.SetKeys();
-        UnityEngine.Random.InitState(7);
+        UnityEngine.Random.InitState(1);
         Level.Load();
     }
 
@@ -111,7 +111,9 @@ public class GameTests
         Vector3 start = player.position;
         Hold(25, KeyCode.W);
         Hold(25, KeyCode.D);
-        Assert.Equal((start + new Vector3(1.75f, 0, 1.75f)).ToString(), player.position.ToString());
+        Hold(10, KeyCode.A);
+        Hold(10, KeyCode.S);
+        Assert.Equal((start + new Vector3(1.05f, 0, 1.05f)).ToString(), player.position.ToString());
 
         Input.SetAxis("Mouse X", 90 / (Player.mouseSensitivity * Time.fixedDeltaTime));
         Frames(1);
