@@ -34,13 +34,7 @@ namespace UnityEngine
             clone.transform.position = position;
             clone.transform.rotation = rotation;
 
-            if (clone.activeInHierarchy)
-            {
-                foreach (Behaviour behaviour in PlayerLoop.Live<Behaviour>().Where(b => b.transform.IsChildOf(clone.transform)))
-                {
-                    PlayerLoop.Awake(behaviour);
-                }
-            }
+            PlayerLoop.AwakeNew();
             return clone;
         }
 
@@ -163,8 +157,6 @@ namespace UnityEngine
                 rotation = worldRotation;
             }
         }
-
-        public bool IsChildOf(Transform other) => this == other || parent != null && parent.IsChildOf(other);
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

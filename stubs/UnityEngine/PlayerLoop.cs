@@ -35,10 +35,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             AudioSettings.dspTime += Time.fixedDeltaTime;
 
-            foreach (Behaviour behaviour in Live<Behaviour>().Where(b => !b.awoken))
-            {
-                Awake(behaviour);
-            }
+            AwakeNew();
             foreach (Behaviour behaviour in Live<Behaviour>().Where(b => !b.started && b.enabled))
             {
                 behaviour.started = true;
@@ -66,10 +63,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        internal static void Awake(Behaviour behaviour)
+        // Awakes the live behaviours that have not been awoken: a loaded scene's, or a clone's at once.
+        internal static void AwakeNew()
         {
-            behaviour.awoken = true;
-            Send(behaviour, "Awake");
+            foreach (Behaviour behaviour in Live<Behaviour>().Where(b => !b.awoken))
+            {
+                behaviour.awoken = true;
+                Send(behaviour, "Awake");
+            }
         }
 
         internal static void Send(Component receiver, string message, params object[] args)
