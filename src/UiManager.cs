@@ -46,7 +46,7 @@ public class UiManager : MonoBehaviour
     
     private void Update()
     {
-        if (winPanel.activeSelf)
+        if (winPanel.activeSelf || losePanel.activeSelf)
         {
             return;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Ai;
 using Furnitures;
 using UnityEngine;
@@ -239,6 +240,11 @@ public class GameTests
     [Fact]
     public void EnemyIdlesAroundAndRepairsDamagedFurniture()
     {
+        GameObject levelManager = UnityEngine.Object.FindObjectsOfType<LevelManager>()[0].gameObject;
+        levelManager.SetActive(false);
+        Assert.True(Task.Run(() => Frames(100)).Wait(TimeSpan.FromSeconds(10)), "the enemy hangs with no navmesh to idle on");
+        Assert.Equal(0, Enemy.enemyAiIdleTargetTransform.position.y);
+        levelManager.SetActive(true);
         Frames(1);
         Vector3 start = Enemy.transform.position;
         Frames(100);
@@ -319,6 +325,10 @@ public class GameTests
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Assert.Equal(0, Time.timeScale);
         Assert.Equal(1, Heard("gameOver_lose_1"));
+        Press(KeyCode.Escape);
+        Press(KeyCode.Escape);
+        Assert.False(ui.pauseMenuPanel.activeSelf);
+        Assert.Equal(0, Time.timeScale);
     }
 
     [Fact]

@@ -24,6 +24,7 @@ namespace Ai
         public float rotationSpeed = 100f;
         public float itemCheckRadius = 3f;
         public float idleWalkRadius = 5f;
+        public int idleWalkPointTries = 30;
         public float playerChaseDistance = 5f;
         public float timeBetweenTaskChecks = 1.5f;
 
@@ -183,8 +184,12 @@ namespace Ai
             Vector3 randomDirection = transform.position + UnityEngine.Random.insideUnitSphere * idleWalkRadius;
             randomDirection.y = 0;
 
-            while (!NavMesh.CalculatePath(transform.position, randomDirection, NavMesh.AllAreas, navMeshPath))
+            int tries = 0;
+            while (!NavMesh.CalculatePath(transform.position, randomDirection, NavMesh.AllAreas, navMeshPath) && tries++ < idleWalkPointTries)
+            {
                 randomDirection = transform.position + UnityEngine.Random.insideUnitSphere * idleWalkRadius;
+                randomDirection.y = 0;
+            }
 
             enemyAiIdleTargetTransform.position = randomDirection;
             taskEntry.SetData(1, enemyAiIdleTargetTransform);
