@@ -1,4 +1,4 @@
-// The host's part: builds, from the game's own classes, the level scene that Unity would load, wired as the scene wires it.
+// Builds, from the game's own classes, the level scene that Unity would load, wired as the scene wires it.
 using System.Collections.Generic;
 using System.Reflection;
 using Ai;

@@ -1,4 +1,4 @@
-// The start: loads the level and plays it on the engine stand-in from typed commands, one a line (see README).
+// Loads the level and plays it on the engine stand-in from typed commands, one a line (see README).
 using System;
 using System.Globalization;
 using System.Linq;
