@@ -93,7 +93,7 @@ public class UiManager : MonoBehaviour
 
     public void ResumeGame()
     {
-        audioManager.PlayUIButtonClick(0, 1f);;
+        audioManager.PlayUIButtonClick(0, 1f);
         Cursor.lockState = CursorLockMode.Locked;
         pauseMenuPanel.SetActive(false);
         Time.timeScale = 1;
@@ -132,7 +132,7 @@ public class UiManager : MonoBehaviour
     public void ExitGame()
     {
         Time.timeScale = 1;
-        audioManager.PlayUIButtonClick(0, 1f);;
+        audioManager.PlayUIButtonClick(0, 1f);
         SceneManager.LoadScene(0);
     }
 }
